@@ -459,6 +459,13 @@ namespace ForsakenPowerWheel
         private static bool Prefix(RadialBase radial) { return !Plugin.Runtime?.Controller.InitializeFromNativeOpen(radial) ?? true; }
     }
 
+    [HarmonyLib.HarmonyPatch(typeof(RadialBase), "Update")]
+    internal static class UpdatePatch
+    {
+        /// <summary>Selection, the centre icon and confirming run after the radial's own update.</summary>
+        private static void Postfix(RadialBase __instance) { Plugin.Runtime?.Controller.AfterRadialUpdate(__instance); }
+    }
+
     [HarmonyLib.HarmonyPatch(typeof(KeyHintsRadial), "UpdateRadialHints")]
     internal static class HintPatch
     {

@@ -2,7 +2,6 @@ using System;
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
-using Terminal = global::Terminal;
 
 namespace ForsakenPowerWheel;
 
@@ -104,7 +103,7 @@ public sealed class Plugin : BaseUnityPlugin
             // Unpatching runs even when disposal throws.
             try
             {
-                _harmony?.UnpatchSelf();
+                _harmony?.UnpatchAll(_harmony.Id);
             }
             catch (Exception exception)
             {

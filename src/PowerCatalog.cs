@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using HarmonyLib;
 
 namespace ForsakenPowerWheel;
 
@@ -66,5 +67,23 @@ internal static class PowerCatalog
         return player.m_customData.TryGetValue(DiscoveryKey, out string value)
             ? new HashSet<string>(value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries), StringComparer.Ordinal)
             : new HashSet<string>(StringComparer.Ordinal);
+    }
+}
+
+/// <summary>
+/// A boss stone gives the local player its power in DelayedPowerActivation. A power in the catalog
+/// is then unlocked in this world, and an open wheel shows it.
+/// </summary>
+[HarmonyPatch(typeof(ItemStand), "DelayedPowerActivation")]
+internal static class StonePowerPatch
+{
+    private static void Postfix(ItemStand __instance)
+    {
+        Player player = Player.m_localPlayer;
+        string powerId = __instance.m_guardianPower ? __instance.m_guardianPower.name : null;
+        if (!player || !ZNet.instance || !PowerCatalog.ContainsPower(powerId))
+            return;
+        PowerCatalog.RememberPower(player, powerId);
+        Plugin.Runtime?.Controller.RefreshUnlockedPowers();
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq.Expressions;
 using HarmonyLib;
 using UnityEngine;
@@ -182,4 +183,25 @@ internal sealed class PowerInput
     private bool IsFullyReleased() => _source == PowerInputSource.GamepadSticks
         ? !ZInput.GetButton("JoyLStick") && !ZInput.GetButton("JoyRStick")
         : !IsHeld();
+}
+
+/// <summary>
+/// The player's update calls HandlePowerInput where the game calls StartGuardianPower, and
+/// PowerInput.Update after it.
+/// </summary>
+[HarmonyPatch(typeof(Player), "Update")]
+internal static class PowerInputPatch
+{
+    private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions) =>
+        instructions.MethodReplacer(
+            AccessTools.Method(typeof(Player), nameof(Player.StartGuardianPower)),
+            AccessTools.Method(typeof(PowerInputPatch), nameof(HandlePowerInput)));
+
+    private static bool HandlePowerInput(Player player) =>
+        Plugin.Runtime?.PowerInput.HandlePowerInput(player) ?? player.StartGuardianPower();
+
+    private static void Postfix(Player __instance)
+    {
+        Plugin.Runtime?.PowerInput.Update(__instance);
+    }
 }

@@ -1,0 +1,7 @@
+namespace ForsakenPowerWheel;
+
+internal enum IconPack
+{
+    Rendered,
+    Original
+}

@@ -1,0 +1,8 @@
+namespace ForsakenPowerWheel;
+
+internal enum PowerInputSource
+{
+    Keyboard,
+    GamepadButton,
+    GamepadSticks
+}

@@ -1,0 +1,8 @@
+namespace ForsakenPowerWheel;
+
+internal enum WheelOpenMode
+{
+    HoldPower,
+    SeparateKey,
+    Both
+}
