@@ -33,6 +33,7 @@ public sealed class Game : IDisposable
         Terminal.ConsoleCommand.Commands.Clear();
         ZInput.Reset();
         PlayerController.s_takeInputAfter = 0f;
+        Player.m_localPlayer = null;
         Time.time = Time.unscaledTime = Time.deltaTime = 0f;
         Time.frameCount = 0;
         Debug.UnityLog = line => _output.WriteLine(line);
