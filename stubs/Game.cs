@@ -29,7 +29,7 @@ public sealed class Game : IDisposable
     public Game(string gameRoot, TextWriter output)
     {
         _output = output;
-        UnityEngine.Object.Live.Clear();
+        foreach (UnityEngine.Object item in UnityEngine.Object.Live.ToList()) UnityEngine.Object.Destroy(item);
         Terminal.ConsoleCommand.Commands.Clear();
         ZInput.Reset();
         PlayerController.s_takeInputAfter = 0f;

@@ -417,6 +417,7 @@ public class Hud : MonoBehaviour
         initializer.SetActive(false);
         initializer.transform.SetParent(hud.transform);
         initializer.AddComponent<RadialDataInitializer>().Set(data);
+        initializer.SetActive(true);
         return hud;
     }
 

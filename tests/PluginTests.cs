@@ -14,7 +14,7 @@ public class PluginTests
     {
         using Session session = new Session();
         Assert.Contains("Forsaken Power Wheel loaded.", session.Output);
-        string settings = File.ReadAllText(session.ConfigPath);
+        string settings = File.ReadAllText(Session.ConfigPath);
         foreach (string line in new[] { "[Controls]", "OpenMode = HoldPower", "PowerHoldSeconds = 0.33", "WheelKey = F8", "[Appearance]", "IconPack = Rendered" })
             Assert.Contains(line, settings);
         Assert.True(Terminal.ConsoleCommand.Commands.ContainsKey("forsakenpowerwheel"));
@@ -27,7 +27,7 @@ public class PluginTests
     public void TheConsoleCommandReloadsAnswersUsageAndKnowsWhenItIsNotActive()
     {
         using Session session = new Session();
-        File.WriteAllText(session.ConfigPath, File.ReadAllText(session.ConfigPath).Replace("OpenMode = HoldPower", "OpenMode = SeparateKey"));
+        File.WriteAllText(Session.ConfigPath, File.ReadAllText(Session.ConfigPath).Replace("OpenMode = HoldPower", "OpenMode = SeparateKey"));
         Assert.Contains("Forsaken Power Wheel settings reloaded.", session.Play("console forsakenpowerwheel reload"));
         Assert.Contains("wheel: open", session.Play("press F8\nshow"));
         Assert.Contains("Usage: forsakenpowerwheel reload", session.Play("console forsakenpowerwheel"));

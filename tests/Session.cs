@@ -8,8 +8,9 @@ using Xunit;
 namespace ForsakenPowerWheel.Tests;
 
 /// <summary>
-/// One run of the stand-in game in a folder of its own, with the built plugin in BepInEx/plugins and,
-/// when given, a settings file written before the start.
+/// One run of the stand-in game, with the built plugin in BepInEx/plugins and, when given, a settings
+/// file written before the start. As in a game, the plugin is loaded once in the process: every run
+/// uses the same folder, so Harmony sees one plugin assembly.
 /// </summary>
 internal sealed class Session : IDisposable
 {
@@ -19,20 +20,17 @@ internal sealed class Session : IDisposable
 
     internal Session(string settings = null)
     {
-        Root = Path.Combine(Path.GetTempPath(), "fpw-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(Root, "BepInEx", "plugins"));
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "ForsakenPowerWheel.dll"), Path.Combine(Root, "BepInEx", "plugins", "ForsakenPowerWheel.dll"));
-        if (settings != null)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath));
-            File.WriteAllText(ConfigPath, settings);
-        }
+        Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath));
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "ForsakenPowerWheel.dll"), Path.Combine(Root, "BepInEx", "plugins", "ForsakenPowerWheel.dll"), true);
+        File.Delete(ConfigPath);
+        if (settings != null) File.WriteAllText(ConfigPath, settings);
         Game = new Game(Root, _output);
     }
 
-    internal string Root { get; }
+    internal static string Root { get; } = Path.Combine(Path.GetTempPath(), "fpw-tests-" + Environment.ProcessId);
     internal Game Game { get; }
-    internal string ConfigPath => Path.Combine(Root, "BepInEx", "config", "caldevio.forsakenpowerwheel.cfg");
+    internal static string ConfigPath => Path.Combine(Root, "BepInEx", "config", "caldevio.forsakenpowerwheel.cfg");
     internal string Output => _output.ToString();
 
     /// <summary>Plays the lines and answers what the game printed meanwhile.</summary>
@@ -49,10 +47,5 @@ internal sealed class Session : IDisposable
     internal static string Slots(string shown) =>
         string.Join(" ", shown.Split('\n').Where(line => line.StartsWith("slot ")).Select(line => line.Contains("empty") ? "-" : "I"));
 
-    public void Dispose()
-    {
-        Game.Dispose();
-        try { Directory.Delete(Root, true); }
-        catch (IOException) { }
-    }
+    public void Dispose() { Game.Dispose(); }
 }
