@@ -38,7 +38,6 @@ namespace BepInEx
     public static class Paths
     {
         public static string ConfigPath { get; internal set; } = "";
-        public static string PluginPath { get; internal set; } = "";
     }
 
     /// <summary>The keyboard and mouse keys, as the game's input system reports them.</summary>
@@ -68,12 +67,11 @@ namespace BepInEx.Bootstrap
         /// one GameObject.</summary>
         public static GameObject Start(string gameRoot)
         {
-            Paths.PluginPath = Path.Combine(gameRoot, "BepInEx", "plugins");
+            string pluginPath = Path.Combine(gameRoot, "BepInEx", "plugins");
             Paths.ConfigPath = Path.Combine(gameRoot, "BepInEx", "config");
-            Directory.CreateDirectory(Paths.PluginPath);
-            Directory.CreateDirectory(Paths.ConfigPath);
+            Directory.CreateDirectory(pluginPath);
             GameObject manager = new GameObject("BepInEx_Manager");
-            foreach (string path in Directory.GetFiles(Paths.PluginPath, "*.dll").OrderBy(path => path, StringComparer.Ordinal))
+            foreach (string path in Directory.GetFiles(pluginPath, "*.dll").OrderBy(path => path, StringComparer.Ordinal))
             {
                 Type[] plugins = Assembly.LoadFile(Path.GetFullPath(path)).GetTypes()
                     .Where(type => typeof(BaseUnityPlugin).IsAssignableFrom(type) && type.GetCustomAttribute<BepInPlugin>() != null).ToArray();
@@ -93,7 +91,6 @@ namespace BepInEx.Logging
         public ManualLogSource(string sourceName) { _name = sourceName; }
 
         public void LogInfo(object data) { Log("Info   ", data); }
-        public void LogWarning(object data) { Log("Warning", data); }
         public void LogError(object data) { Log("Error  ", data); }
 
         private void Log(string level, object data) { Debug.UnityLog?.Invoke("[" + level + ":" + _name + "] " + data); }
@@ -304,7 +301,5 @@ namespace BepInEx.Configuration
                 .Select(key => (KeyCode)Enum.Parse(typeof(KeyCode), key.Trim(), true)).ToArray();
             return keys.Length == 0 ? Empty : new KeyboardShortcut(keys[0], keys.Skip(1).ToArray());
         }
-
-        public override string ToString() => Serialize();
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine: only the types and members that the plugin and the stand-in game
-// use. Objects test false once destroyed; behaviours get Awake when added, Update each frame while
-// enabled and active, and OnDestroy when destroyed. Nothing is rendered.
+// Stand-in for the Unity engine and TextMeshPro's input field: only the types and members that the
+// plugin and the stand-in game use. Objects test false once destroyed; behaviours get Awake when
+// added, Update each frame while enabled and active, and OnDestroy when destroyed. Nothing is rendered.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -358,14 +358,12 @@ namespace UnityEngine
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => FormattableString.Invariant($"({x:0.##}, {y:0.##})");
     }
 
     public struct Vector3
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);

@@ -30,7 +30,6 @@ public class Terminal : MonoBehaviour
     public class ConsoleEventArgs
     {
         public string[] Args;
-        public string FullLine;
         public Terminal Context;
     }
 
@@ -41,14 +40,9 @@ public class Terminal : MonoBehaviour
 
         public ConsoleCommand(string command, string description, ConsoleEvent action)
         {
-            Command = command;
-            Description = description;
             _action = action;
             Commands[command] = this;
         }
-
-        public string Command { get; }
-        public string Description { get; }
 
         internal void RunAction(ConsoleEventArgs args) { _action(args); }
     }
@@ -61,7 +55,7 @@ public class Terminal : MonoBehaviour
         string[] args = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (args.Length == 0) return;
         if (ConsoleCommand.Commands.TryGetValue(args[0], out ConsoleCommand command))
-            command.RunAction(new ConsoleEventArgs { Args = args, FullLine = line, Context = this });
+            command.RunAction(new ConsoleEventArgs { Args = args, Context = this });
         else
             AddString("Unknown command: " + args[0]);
     }
