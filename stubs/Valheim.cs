@@ -322,7 +322,7 @@ public class Player : MonoBehaviour
         }
         if (m_guardianPowerCooldown > 0f)
         {
-            Debug.Log(m_guardianPower + " is not ready.");
+            Debug.Log("The guardian power " + m_guardianPower + " is not ready.");
             return false;
         }
         m_guardianPowerCooldown = m_guardianSE.m_cooldown;
