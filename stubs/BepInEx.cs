@@ -210,7 +210,7 @@ namespace BepInEx.Configuration
         {
             ConfigEntry<T> entry = new ConfigEntry<T>(this, new ConfigDefinition(section, key), defaultValue, configDescription ?? new ConfigDescription(""));
             _entries.Add(entry);
-            if (_fileValues.TryGetValue(section + "." + key, out string text)) entry.SetSerializedValue(text);
+            TakeFileValue(entry);
             Save();
             return entry;
         }
@@ -219,9 +219,13 @@ namespace BepInEx.Configuration
         public void Reload()
         {
             _fileValues = ReadFile();
-            foreach (ConfigEntryBase entry in _entries)
-                if (_fileValues.TryGetValue(entry.Definition.Section + "." + entry.Definition.Key, out string text))
-                    entry.SetSerializedValue(text);
+            foreach (ConfigEntryBase entry in _entries) TakeFileValue(entry);
+        }
+
+        private void TakeFileValue(ConfigEntryBase entry)
+        {
+            if (_fileValues.TryGetValue(entry.Definition.Section + "." + entry.Definition.Key, out string text))
+                entry.SetSerializedValue(text);
         }
 
         public void Save()

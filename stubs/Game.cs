@@ -141,18 +141,24 @@ public sealed class Game : IDisposable
 
     private static void AddStone(string power, string trophyName)
     {
-        StatusEffect effect = new StatusEffect { name = power, m_icon = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), Vector2.zero) };
-        effect.m_icon.name = power;
+        StatusEffect effect = new StatusEffect { name = power, m_icon = Icon(power) };
         ObjectDB.instance.m_StatusEffects.Add(effect);
-        GameObject trophy = new GameObject(trophyName);
-        trophy.SetActive(false);
-        trophy.AddComponent<ItemDrop>().m_itemData.m_icon = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), Vector2.zero);
-        trophy.GetComponent<ItemDrop>().m_itemData.m_icon.name = trophyName;
+        GameObject trophyObject = new GameObject(trophyName);
+        trophyObject.SetActive(false);
+        ItemDrop trophy = trophyObject.AddComponent<ItemDrop>();
+        trophy.m_itemData.m_icon = Icon(trophyName);
         ItemStand stand = new GameObject("BossStone_" + power).AddComponent<ItemStand>();
         stand.m_guardianPower = effect;
-        stand.m_supportedItems.Add(trophy.GetComponent<ItemDrop>());
+        stand.m_supportedItems.Add(trophy);
         stand.m_activatePowerEffects.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = EffectPrefab("vfx_GP_Activation") } };
         stand.m_activatePowerEffectsPlayer.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = EffectPrefab("fx_GP_Player") } };
+    }
+
+    private static Sprite Icon(string name)
+    {
+        Sprite icon = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), Vector2.zero);
+        icon.name = name;
+        return icon;
     }
 
     private static GameObject EffectPrefab(string name)

@@ -137,7 +137,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
 
-        public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 
         internal virtual Component Copy()
@@ -237,11 +236,7 @@ namespace UnityEngine
             set => localPosition = parent ? parent.InverseTransformVector(value - parent.position) : value;
         }
 
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            Vector3 local = rotation * Vector3.Scale(vector, lossyScale);
-            return local;
-        }
+        public Vector3 TransformVector(Vector3 vector) => rotation * Vector3.Scale(vector, lossyScale);
 
         public Vector3 InverseTransformVector(Vector3 vector)
         {

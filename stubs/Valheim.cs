@@ -359,7 +359,7 @@ public class KeyHintsRadial : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateRadialHints(RadialBase radial)
     {
-        foreach (GameObject hint in Hints) hint.SetActive(hint.GetComponent<UIGamePad>() ? ZInput.IsGamepadActive() : !ZInput.IsGamepadActive());
+        foreach (GameObject hint in Hints) hint.SetActive((bool)hint.GetComponent<UIGamePad>() == ZInput.IsGamepadActive());
     }
 
     private void Awake()
