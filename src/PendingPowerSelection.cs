@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace ForsakenPowerWheel;
 internal sealed class PendingPowerSelection
 {

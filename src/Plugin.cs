@@ -1,6 +1,5 @@
 using System;
 using BepInEx;
-using BepInEx.Configuration;
 using HarmonyLib;
 
 namespace ForsakenPowerWheel;

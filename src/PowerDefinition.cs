@@ -1,5 +1,4 @@
 using System.Linq;
-using HarmonyLib;
 using UnityEngine;
 
 namespace ForsakenPowerWheel;

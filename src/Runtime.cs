@@ -1,5 +1,4 @@
 using System;
-using BepInEx;
 using BepInEx.Logging;
 
 namespace ForsakenPowerWheel;

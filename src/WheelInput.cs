@@ -1,6 +1,5 @@
 using System.Linq;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using UnityEngine;
 using static BepInEx.UnityInput;
 
