@@ -163,7 +163,7 @@ namespace ForsakenPowerWheel
             foreach (PowerDefinition power in PowerCatalog.Powers)
             {
                 EmoteElement element = UnityEngine.Object.Instantiate(RadialData.SO.EmoteElement);
-                _orientation.TrackIcon(((RadialMenuElement)element).Icon.transform);
+                _orientation.TrackIcon(element.Icon.transform);
                 _elementsByPower.Add(power, element);
                 UpdateElement(element, power);
                 elements.Add(element);
@@ -233,7 +233,7 @@ namespace ForsakenPowerWheel
             emoteElement.Init(new EmoteDataMapping { Emote = Emotes.Sleep, Sprite = unlocked ? _iconProvider.GetIcon(powerDefinition) : null });
             if (unlocked)
             {
-                _iconLayout.Apply(((RadialMenuElement)emoteElement).Icon, _iconProvider.UsesVanillaIcons, _orientation.Scale);
+                _iconLayout.Apply(emoteElement.Icon, _iconProvider.UsesVanillaIcons, _orientation.Scale);
                 // Only unlocked elements are kept here. Selection and the centre icon rely on this
                 // to skip locked slots.
                 _powersByElement[emoteElement] = powerDefinition;
@@ -242,7 +242,7 @@ namespace ForsakenPowerWheel
             {
                 _powersByElement.Remove(emoteElement);
             }
-            ((RadialMenuElement)emoteElement).Activated = unlocked && _powerSelection.GetSelectedPowerId(_player) == powerDefinition.Id ? 1f : 0f;
+            emoteElement.Activated = unlocked && _powerSelection.GetSelectedPowerId(_player) == powerDefinition.Id ? 1f : 0f;
         }
 
         internal void AfterRadialUpdate(RadialBase radial)
