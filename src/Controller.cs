@@ -310,9 +310,9 @@ namespace ForsakenPowerWheel
             }
             else
             {
-                float angle = Valheim.UI.UIMath.DirectionToAngleDegrees(radial.GetMouseDirection(), true);
+                float angle = UIMath.DirectionToAngleDegrees(radial.GetMouseDirection(), true);
                 // The modulo folds an index at or past the power count back into range.
-                int selected = Valheim.UI.UIMath.AngleToRadialPoint(angle, 360f / PowerCatalog.Powers.Count);
+                int selected = UIMath.AngleToRadialPoint(angle, 360f / PowerCatalog.Powers.Count);
                 selectedPower = PowerCatalog.Powers[selected % PowerCatalog.Powers.Count];
             }
             if (selectedPower != null && _powerSelection.Begin(_player, selectedPower))
@@ -343,7 +343,7 @@ namespace ForsakenPowerWheel
             // A gamepad has no pointer, so nothing is ever in the centre.
             if (ZInput.IsExclusiveGamepadActive()) return false;
 
-            RectTransform info = RadialAccess.ElementInfo.Invoke(radial).InfoTransform;
+            RectTransform info = RadialAccess.ElementInfo(radial).InfoTransform;
             // The radius is half the info panel width, measured after the wheel's scale.
             float radius = info.TransformVector(Vector3.right * info.rect.width * 0.5f).magnitude;
             // Squared lengths are compared, which avoids a square root.
@@ -398,7 +398,7 @@ namespace ForsakenPowerWheel
             PowerDefinition selectedPower = radial.Selected && _powersByElement.TryGetValue(radial.Selected, out PowerDefinition selected)
                 ? selected
                 : PowerCatalog.GetPower(_powerSelection.GetSelectedPowerId(_player));
-            UnityEngine.UI.Image centerIcon = RadialAccess.CenterIcon.Invoke(RadialAccess.ElementInfo.Invoke(radial));
+            UnityEngine.UI.Image centerIcon = RadialAccess.CenterIcon(RadialAccess.ElementInfo(radial));
             centerIcon.sprite = selectedPower == null ? null : _iconProvider.GetIcon(selectedPower);
             _iconLayout.Apply(centerIcon, _iconProvider.UsesVanillaIcons, _orientation.Scale, 1.5f);
             // The centre icon is hidden when there is no power or sprite to show.
@@ -449,7 +449,7 @@ namespace ForsakenPowerWheel
         public void InitRadialConfig(RadialBase radial) { _controller.Construct(radial); }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(OpenRadialConfig), nameof(OpenRadialConfig.InitRadialConfig))]
+    [HarmonyPatch(typeof(OpenRadialConfig), nameof(OpenRadialConfig.InitRadialConfig))]
     internal static class OpenPatch
     {
         /// <summary>
@@ -459,14 +459,14 @@ namespace ForsakenPowerWheel
         private static bool Prefix(RadialBase radial) { return !Plugin.Runtime?.Controller.InitializeFromNativeOpen(radial) ?? true; }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(RadialBase), "Update")]
+    [HarmonyPatch(typeof(RadialBase), "Update")]
     internal static class UpdatePatch
     {
         /// <summary>Selection, the centre icon and confirming run after the radial's own update.</summary>
         private static void Postfix(RadialBase __instance) { Plugin.Runtime?.Controller.AfterRadialUpdate(__instance); }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(KeyHintsRadial), "UpdateRadialHints")]
+    [HarmonyPatch(typeof(KeyHintsRadial), "UpdateRadialHints")]
     internal static class HintPatch
     {
         private static void Postfix(KeyHintsRadial __instance, RadialBase radial)
@@ -476,7 +476,7 @@ namespace ForsakenPowerWheel
         }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(RadialBase), nameof(RadialBase.UseHoverSelect), HarmonyLib.MethodType.Getter)]
+    [HarmonyPatch(typeof(RadialBase), nameof(RadialBase.UseHoverSelect), MethodType.Getter)]
     internal static class HoverPatch
     {
         private static bool Prefix(RadialBase __instance, ref bool __result)
@@ -488,7 +488,7 @@ namespace ForsakenPowerWheel
         }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(RadialBase), "SetElementsPerLayer")]
+    [HarmonyPatch(typeof(RadialBase), "SetElementsPerLayer")]
     internal static class LayoutPatch
     {
         private static bool Prefix(RadialBase __instance)
@@ -502,7 +502,7 @@ namespace ForsakenPowerWheel
         }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(RadialBase), nameof(RadialBase.InRadialBlockingPlaceMode), HarmonyLib.MethodType.Getter)]
+    [HarmonyPatch(typeof(RadialBase), nameof(RadialBase.InRadialBlockingPlaceMode), MethodType.Getter)]
     internal static class PlaceModePatch
     {
         private static bool Prefix(RadialBase __instance, ref bool __result)

@@ -19,7 +19,7 @@ public sealed class Plugin : BaseUnityPlugin
             Runtime = new Runtime(modConfig, Logger);
             _harmony = new Harmony(PluginId);
             _harmony.PatchAll(typeof(Plugin).Assembly);
-            _ = new global::Terminal.ConsoleCommand(
+            _ = new Terminal.ConsoleCommand(
                 "forsakenpowerwheel",
                 "reload - reload settings from disk",
                 ReloadSettings);
