@@ -207,8 +207,8 @@ namespace ForsakenPowerWheel
             for (int index = 0; index < elements.Count; ++index)
             {
                 elements[index].transform.localRotation = Quaternion.identity;
-                // Index 0 sits at the top and the rest follow clockwise (x = sin, y = cos). With 6
-                // powers, index 1 is at 60°.
+                // Index 0 sits at the top and the rest follow clockwise (x = sin, y = cos). With the
+                // seven powers, index 1 is at about 51.4°.
                 float angle = index * (Mathf.PI * 2f / elements.Count);
                 elements[index].LocalPosition = new Vector2(Mathf.Sin(angle), Mathf.Cos(angle)) * RadialData.SO.ElementsDistance;
                 elements[index].SetSegment(index, elements.Count);

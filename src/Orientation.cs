@@ -32,8 +32,8 @@ namespace ForsakenPowerWheel
         }
 
         /// <summary>
-        /// The rotation is measured back three segments from 180°. With 8 powers that gives 180 − 3
-        /// × 45 = 45°.
+        /// The rotation is measured back three segments from 180°. With the seven powers that gives
+        /// 180 − 3 × 51.4 ≈ 25.7°.
         /// </summary>
         private static float StartAngleDegrees { get => 180f - 3f * (360f / PowerCatalog.Powers.Count); }
 
