@@ -117,8 +117,9 @@ public sealed class Game : IDisposable
     private static bool TryVector(string text, out Vector2 vector)
     {
         string[] parts = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-        bool parsed = parts.Length == 2 & float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
-            & float.TryParse(parts.Length == 2 ? parts[1] : "", NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
+        float x = 0f, y = 0f;
+        bool parsed = parts.Length == 2 && float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+            && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
         vector = new Vector2(x, y);
         return parsed;
     }
